@@ -8,6 +8,7 @@ using NivenRingworld;
 using NivenRingworld.Extensions;
 using Ringworld.Core;
 using UnityEngine;
+using Debug=UnityEngine.Debug;
 namespace Ringworld.Parallax
 {
     internal sealed class Layer:IScatterLayer,IDisposable,IPhotoScatterLayer
