@@ -20,7 +20,7 @@ public static class Host{
   Vessel=new GameObject("Rover").AddComponent<Vessel>();Vessel.mainBody=Body;FlightGlobals.VesselsLoaded.Add(Vessel);
   foreach(Type t in typeof(RingworldFlight).Assembly.GetTypes())if(t.GetCustomAttribute<KSPAddon>()?.startup==KSPAddon.Startup.Flight)new GameObject(t.Name).AddComponent(t);}
  /// <summary>An installed scatter with a model of the given size for each of its three levels.</summary>
- static Scatter Scatter(string name,float height,float radius){var s=new Scatter{scatterName=name,modelPath="ParallaxStandIn/"+name};var d=s.distributionParams;d.lod1.modelPathOverride=s.modelPath+"_1";d.lod2.modelPathOverride=s.modelPath+"_2";d.minScale=Vector3.one*.8f;d.maxScale=Vector3.one*1.2f;
+ static Scatter Scatter(string name,float height,float radius){var s=new Scatter{scatterName=name,modelPath="ParallaxStandIn/"+name};var d=s.distributionParams;d.lod1.modelPathOverride=s.modelPath+"_1";d.lod2.modelPathOverride=s.modelPath+"_2";d.lod1.range=.15f;d.lod2.range=.6f;d.minScale=Vector3.one*.8f;d.maxScale=Vector3.one*1.2f;
   foreach(var m in new[]{s.materialParams,d.lod1.materialOverride,d.lod2.materialOverride})m.shader="Custom/ParallaxInstancedSolid";
   foreach(string url in new[]{s.modelPath,d.lod1.modelPathOverride,d.lod2.modelPathOverride}){var model=new GameObject(url);model.SetActive(false);model.AddComponent<MeshFilter>().sharedMesh=new Mesh{name=url,bounds=new Bounds(new Vector3(0,height/2,0),new Vector3(radius*2,height,radius*2)),triangles=new int[url==s.modelPath?3000:url.EndsWith("_1")?900:240]};GameDatabase.Instance.AddModel(url,model);}
   Scatters.scatters[name]=s;return s;}

@@ -2,7 +2,7 @@ using System;using System.Globalization;using System.IO;using System.Linq;using 
 namespace NivenRingworld{
 internal sealed class Visuals{internal bool PhotoActive,CapturingPhoto;}
 [KSPAddon(KSPAddon.Startup.Flight,false)]
-public sealed class RingworldFlight:MonoBehaviour{public static RingworldFlight Instance;public Settings Settings;internal readonly Visuals visuals=new Visuals();readonly ParallaxProvider provider=new ParallaxProvider();IScatterLayer layer;CelestialBody body;bool panel;Rect window=new Rect(20,60,420,0);
+public sealed class RingworldFlight:MonoBehaviour{public static RingworldFlight Instance;public Settings Settings;internal readonly Visuals visuals=new Visuals();internal readonly ParallaxProvider provider=new ParallaxProvider();IScatterLayer layer;CelestialBody body;bool panel;Rect window=new Rect(20,60,420,0);
  void Start(){Instance=this;var node=GameDatabase.Instance.GetConfigNodes("RINGWORLD").FirstOrDefault();if(node==null){Debug.LogError("[Ringworld] No RINGWORLD settings node.");return;}Settings=new Settings(node);body=FlightGlobals.Bodies.FirstOrDefault(b=>b.bodyName==Settings.Body);layer=provider.Create(Settings);}
  /// <summary>Turns the ring with universal time, follows its body, and hands the layer the flight camera's place relative to the ring's centre.</summary>
  void Update(){if(layer==null)return;Settings.Geometry.OrientationRadians=Planetarium.GetUniversalTime()*Settings.RotationRate;if(body!=null)Settings.Center=body.position;var camera=FlightCamera.fetch?.mainCamera;if(camera!=null)layer.Update(Local(camera.transform.position));layer.Reposition();
