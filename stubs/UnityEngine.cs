@@ -26,7 +26,7 @@ public struct Matrix4x4{public float m00,m01,m02,m03,m10,m11,m12,m13,m20,m21,m22
  public static Matrix4x4 TRS(Vector3 p,Quaternion q,Vector3 s){Vector3 a=q*new Vector3(s.x,0,0),b=q*new Vector3(0,s.y,0),c=q*new Vector3(0,0,s.z);return new Matrix4x4{m00=a.x,m10=a.y,m20=a.z,m01=b.x,m11=b.y,m21=b.z,m02=c.x,m12=c.y,m22=c.z,m03=p.x,m13=p.y,m23=p.z};}
  public Vector3 MultiplyPoint3x4(Vector3 v)=>new Vector3(m00*v.x+m01*v.y+m02*v.z+m03,m10*v.x+m11*v.y+m12*v.z+m13,m20*v.x+m21*v.y+m22*v.z+m23);
  public Vector4 GetColumn(int i)=>i==0?new Vector4(m00,m10,m20,0):i==1?new Vector4(m01,m11,m21,0):i==2?new Vector4(m02,m12,m22,0):new Vector4(m03,m13,m23,1);}
-public struct Bounds{public Vector3 center,extents;public Bounds(Vector3 center,Vector3 size){this.center=center;extents=size/2;}public Vector3 size=>extents*2;public Vector3 min=>center-extents;public Vector3 max=>center+extents;}
+public struct Bounds{public Vector3 center,extents;public Bounds(Vector3 center,Vector3 size){this.center=center;extents=size/2;}public Vector3 min=>center-extents;public Vector3 max=>center+extents;}
 public struct Plane{public Vector3 normal;public float distance;public Plane(Vector3 inNormal,Vector3 inPoint){normal=inNormal.normalized;distance=-Vector3.Dot(normal,inPoint);}}
 public struct Rect{public float x,y,width,height;public Rect(float x,float y,float width,float height){this.x=x;this.y=y;this.width=width;this.height=height;}}
 public static class Mathf{public const float PI=(float)Math.PI,Deg2Rad=PI/180,Rad2Deg=180/PI;public static float Clamp(float v,float min,float max)=>v<min?min:v>max?max:v;public static float Clamp01(float v)=>Clamp(v,0,1);}
@@ -80,7 +80,7 @@ public sealed class RenderTexture:Texture{public static RenderTexture active;pub
 public sealed class Texture2D:Texture{public readonly int width,height;public Texture2D():this(1,1){}public Texture2D(int width,int height){this.width=width;this.height=height;}public void ReadPixels(Rect source,int x,int y){}
  public byte[] EncodeToPNG(){var s=new MemoryStream();BigGustave.PngBuilder.Create(width,height,true).Save(s);return s.ToArray();}}
 public enum ComputeBufferType{Default,IndirectArguments}
-public sealed class ComputeBuffer:IDisposable{public readonly int count,stride;Array data;bool released;public ComputeBuffer(int count,int stride,ComputeBufferType type=ComputeBufferType.Default){this.count=count;this.stride=stride;}
+public sealed class ComputeBuffer:IDisposable{public readonly int count;Array data;bool released;public ComputeBuffer(int count,int stride,ComputeBufferType type=ComputeBufferType.Default){this.count=count;}
  public void SetData(Array values)=>data=(Array)values.Clone();public void GetData(Array values){if(data!=null)Array.Copy(data,values,Math.Min(data.Length,values.Length));}public bool IsValid()=>!released;public void Dispose()=>released=true;}
 /// <summary>Kernels are numbered as first asked for; each dispatch is recorded with the values set so far.</summary>
 public sealed class ComputeShader:Object{public static readonly List<(ComputeShader shader,string kernel,int x,int y,int z,Dictionary<string,object> values)> Dispatched=new List<(ComputeShader,string,int,int,int,Dictionary<string,object>)>();readonly List<string> kernels=new List<string>();readonly Dictionary<string,object> values=new Dictionary<string,object>();

@@ -9,7 +9,7 @@ internal static class StockGraphics{internal static float Scatter=>GameSettings.
 /// The ring's settings from its RINGWORLD node. Load works in place: a key that is missing or does not parse keeps the value
 /// held, and the ring's turn is kept. Save writes every value under the key it is read from.
 /// </summary>
-public sealed class Settings{public string RingId="ring",Body="Sun";public double RotationRate;public RingGeometry Geometry;internal RingTerrain Terrain;public Vector3d Center;internal int ForestQuality=1;
+public sealed class Settings{internal string RingId="ring",Body="Sun";public double RotationRate;public RingGeometry Geometry;internal RingTerrain Terrain;internal Vector3d Center;internal int ForestQuality=1;
  internal bool ParallaxExtension=true,ParallaxNativeFallback,ParallaxColliders=true;internal double ParallaxRange=1000,ParallaxDensity=1,ParallaxBudget=3;internal int ParallaxMaxObjects=30000;
  public Settings(ConfigNode node){Load(node);}
  internal void Load(ConfigNode n){RingId=n.GetValue("ringId")??RingId;Body=n.GetValue("body")??Body;RotationRate=Number(n,"rotationRate",RotationRate);ForestQuality=(int)Number(n,"forestQuality",ForestQuality);
