@@ -10,4 +10,5 @@ static class Game{
  /// <summary>Applies one setting in place, as the panel does, and runs a frame.</summary>
  internal static void Set(string key,string value){Flight.ApplyOptions(new ConfigNode{values={new(key,value)}},false);Host.Frame();}
  internal static Dictionary<string,Patch> Patches=>(Dictionary<string,Patch>)Private("patches");
+ internal static Dictionary<Profile,GpuFamily> Families=>(Dictionary<Profile,GpuFamily>)Private("families");
  internal static object Private(string field)=>typeof(Layer).GetField(field,BindingFlags.NonPublic|BindingFlags.Instance).GetValue(Layer);}

@@ -15,11 +15,11 @@ public class JobTests{
   Game.Start(()=>File.Delete(Path.Combine(KSPUtil.ApplicationRootPath,"GameData/RingworldParallax/Assets/ringworldparallax")));Assert.Equal("Bridge unavailable; enable native fallback: Bridge compute bundle or GPU capability unavailable.",Game.Status);}
  [Fact]public void PlacementCoversTheRangeRepeatsAndFollowsTheSettings(){Game.Start();Game.Settle();var s=Game.Flight.Settings;Assert.Matches(@"^Parallax: 4 families / \d+ patches / [1-9]\d* candidates / 0 pending$",Game.Status);
   foreach(Patch p in Game.Patches.Values){double da=s.Geometry.AlongDistance(p.Along+p.Width/2,1000),db=p.Across+128,range=p.Profile.Tree?1000:Math.Min(p.Profile.Range,1000);Assert.True(da*da+db*db<=(range+400)*(range+400));}
-  var first=Game.Patches.ToDictionary(p=>p.Key,p=>p.Value.Candidates.Select(c=>(c.UpSeed.w,c.PositionYaw.w,c.ScaleRadius)).ToArray());
+  static (float,float,Vector4)[] Placed(Patch p)=>p.Candidates.Select(c=>(c.UpSeed.w,c.PositionYaw.w,c.ScaleRadius)).ToArray();var first=Game.Patches.ToDictionary(p=>p.Key,p=>Placed(p.Value));
   Game.Set("parallaxExtension","False");Assert.Equal(0,Game.Layer.PatchCount);
-  Game.Set("parallaxExtension","True");Game.Settle();Assert.Equal(first.Keys.OrderBy(k=>k),Game.Patches.Keys.OrderBy(k=>k));foreach(var p in Game.Patches)Assert.Equal(first[p.Key],p.Value.Candidates.Select(c=>(c.UpSeed.w,c.PositionYaw.w,c.ScaleRadius)).ToArray());
-  var families=((System.Collections.Generic.Dictionary<Profile,GpuFamily>)Game.Private("families")).Values.ToList();Game.Set("parallaxMaxObjects","3000");
-  var rebuilt=((System.Collections.Generic.Dictionary<Profile,GpuFamily>)Game.Private("families")).Values.ToList();Assert.Empty(rebuilt.Intersect(families));Assert.All(rebuilt,f=>Assert.Equal(3000/12,f.Output[0].count));
+  Game.Set("parallaxExtension","True");Game.Settle();Assert.Equal(first.Keys.OrderBy(k=>k),Game.Patches.Keys.OrderBy(k=>k));foreach(var p in Game.Patches)Assert.Equal(first[p.Key],Placed(p.Value));
+  var families=Game.Families.Values.ToList();Game.Set("parallaxMaxObjects","3000");
+  var rebuilt=Game.Families.Values.ToList();Assert.Empty(rebuilt.Intersect(families));Assert.All(rebuilt,f=>Assert.Equal(3000/12,f.Output[0].count));
   Game.Set("parallaxDensity","0");Assert.Equal(0,Game.Layer.PatchCount);}
  [Fact]public void RenderCullsEachReadyPatchAndDrawsThreeLodsOnlyForTheFlightCamera(){Game.Start();Game.Settle();Host.Frame();var ready=Game.Patches.Values.Where(p=>p.Ready&&p.Input!=null).ToList();var culls=ComputeShader.Dispatched.Where(d=>d.kernel=="Cull").ToList();
   Assert.Equal(ready.Count,culls.Count);
