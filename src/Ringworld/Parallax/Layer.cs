@@ -24,10 +24,10 @@ namespace Ringworld.Parallax
             if(installed.Count==0){owner.Message="Waiting for installed Parallax Continued scatter configs/shaders.";return false;}
             try
             {
-                bundle=AssetBundle.LoadFromFile(Path.Combine(KSPUtil.ApplicationRootPath,"GameData/RingworldParallax/Assets/ringworldparallax"));
+                if(bundle==null)bundle=AssetBundle.LoadFromFile(Path.Combine(KSPUtil.ApplicationRootPath,"GameData/RingworldParallax/Assets/ringworldparallax"));
                 var sharedShader=bundle==null?null:bundle.LoadAsset<ComputeShader>("Assets/Shaders/RingScatter.compute");
                 if(sharedShader==null||!SystemInfo.supportsComputeShaders||!SystemInfo.supportsInstancing)throw new Exception("Bridge compute bundle or GPU capability unavailable.");
-                shader=UnityEngine.Object.Instantiate(sharedShader);
+                if(shader==null)shader=UnityEngine.Object.Instantiate(sharedShader);
                 foreach(var p in profiles)
                 {
                     var scatter=installed.FirstOrDefault(x=>Native.S(x,"scatterName")==p.Source);
