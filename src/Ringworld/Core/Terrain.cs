@@ -12,11 +12,12 @@ public sealed class RingTerrain{readonly RingParameters p;public RingTerrain(Rin
   double V(long a,long b)=>Placement.Unit(Placement.WrapCell(a,n),b,p.Seed,salt);return Lerp(Lerp(V(ix,iy),V(ix+1,iy),fx),Lerp(V(ix,iy+1),V(ix+1,iy+1),fx),fy);}
  static double Smooth(double t)=>t*t*(3-2*t);static double Lerp(double a,double b,double t)=>a+(b-a)*t;
  internal double Cold(double along,double across)=>Noise(along,across,50000,4);internal double Dryness(double along,double across)=>Noise(along,across,30000,5);internal double Moisture(double along,double across)=>Noise(along,across,7000,6);
- public TerrainSample Sample(double along,double across){double h=(Noise(along,across,9000,1)*.6+Noise(along,across,2000,2)*.3+Noise(along,across,400,3)*.1-.45)*3000,cold=Cold(along,across);bool wet=h<0;
+ internal double Height(double along,double across)=>(Noise(along,across,9000,1)*.6+Noise(along,across,2000,2)*.3+Noise(along,across,400,3)*.1-.45)*3000;
+ public TerrainSample Sample(double along,double across){double h=Height(along,across),cold=Cold(along,across);bool wet=h<0;
   Biome b=wet?cold>.68?Biome.Ice:h<-120?Biome.Ocean:Biome.Shelf:h<4?Biome.Shelf:Math.Abs(across)>p.Width*.45?Biome.Polar:h<25?Biome.Shore:h>1000||h>500&&cold>.6?Biome.Snow:h>450?Biome.Highlands:Dryness(along,across)>.6?Biome.Dry:Biome.Plains;
   return new TerrainSample{Height=h,WaterHeight=0,Wet=wet,Biome=b,Shore=wet?0:Math.Max(0,1-h/25)};}}
 public struct ClimateBlend{public double TreeCover,Meadow,Forest,Desert,Cold,Highland;}
-public static class Ecology{public static ClimateBlend Sample(RingTerrain t,double along,double across){var s=t.Sample(along,across);double cold=Clamp((t.Cold(along,across)-.55)*5+(s.Height-600)/800),high=Clamp((s.Height-250)/500),desert=Clamp((t.Dryness(along,across)-.55)*6)*(1-cold),forest=Clamp((t.Moisture(along,across)-.45)*5)*(1-desert)*(1-high*.6);
+public static class Ecology{public static ClimateBlend Sample(RingTerrain t,double along,double across){double h=t.Height(along,across),cold=Clamp((t.Cold(along,across)-.55)*5+(h-600)/800),high=Clamp((h-250)/500),desert=Clamp((t.Dryness(along,across)-.55)*6)*(1-cold),forest=Clamp((t.Moisture(along,across)-.45)*5)*(1-desert)*(1-high*.6);
   return new ClimateBlend{Cold=cold,Highland=high,Desert=desert,Forest=forest,Meadow=Clamp(1-forest-desert-cold),TreeCover=Clamp(forest+.1*(1-desert))};}
  static double Clamp(double v)=>v<0?0:v>1?1:v;}
 public static class BiomePresentation{
