@@ -76,7 +76,7 @@ namespace Ringworld.Parallax
       // base vertex and start instance. Instance count starts at zero and is left for the Finish
       // kernel to fill from the counts.
       set[i]=new ComputeBuffer(5,4,ComputeBufferType.IndirectArguments);
-      set[i].SetData(new uint[]{part.Meshes[i].GetIndexCount(0),0,part.Meshes[i].GetIndexStart(0),(uint)part.Meshes[i].GetBaseVertex(0),0});
+      set[i].SetData(new uint[]{part.Meshes[i].GetIndexCount(0),0,part.Meshes[i].GetIndexStart(0),part.Meshes[i].GetBaseVertex(0),0});
      }
     }
    }catch{Dispose();throw;}
@@ -86,7 +86,7 @@ namespace Ringworld.Parallax
    uint[] observed=new uint[3];counts.GetData(observed);
    // The shader's counters can pass capacity when more candidates survive than fit; clamping keeps
    // reported counts within the buffers actually allocated.
-   return new[]{(int)Math.Min((long)observed[0],capacity),(int)Math.Min((long)observed[1],capacity),(int)Math.Min((long)observed[2],capacity)};
+   return new[]{(int)Math.Min(observed[0],capacity),(int)Math.Min(observed[1],capacity),(int)Math.Min(observed[2],capacity)};
   }
   internal void Begin(Camera camera)
   {
