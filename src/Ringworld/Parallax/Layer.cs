@@ -13,8 +13,8 @@ namespace Ringworld.Parallax
 {
     internal sealed class Layer:IScatterLayer,IDisposable,IPhotoScatterLayer
     {
-        private const double One=256;
-        private readonly Settings settings;private readonly List<Profile> profiles;private readonly ParallaxProvider owner;private ComputeShader shader;private AssetBundle bundle;private bool initialized;private bool disposed;private bool faulted;private readonly Dictionary<string,Patch>patches=new Dictionary<string,Patch>();private readonly Dictionary<Profile,GpuFamily>families=new Dictionary<Profile,GpuFamily>();private readonly Queue<Patch>pending=new Queue<Patch>();private long lastX=long.MinValue,lastY;private int lastLimit;private float nextRetry,nextColliders;private DVec observer;private RingPoint point;private double lastRange=-1,lastDensity=-1;private int resident;private readonly List<Profile>treeProfiles;private readonly Collider[]clearance=new Collider[16];internal int PatchCount=>patches.Count;internal int Resident=>resident;
+        private const double PatchSize=Placement.PatchSize;
+        private readonly Settings settings;private readonly List<Profile> profiles;private readonly ParallaxProvider owner;private ComputeShader shader;private AssetBundle bundle;private bool initialized;private bool disposed;private bool faulted;private readonly Dictionary<string,Patch>patches=new Dictionary<string,Patch>();private readonly Dictionary<Profile,GpuFamily>families=new Dictionary<Profile,GpuFamily>();private readonly Queue<Patch>pending=new Queue<Patch>();private long lastX=long.MinValue,lastY;private int lastLimit;private float nextRetry,nextColliders;private DVec observer;private RingPoint point;private double lastRange=-1,lastDensity=-1;private int resident;private readonly List<Profile>treeProfiles;private readonly Collider[]overlaps=new Collider[16];internal int PatchCount=>patches.Count;internal int Resident=>resident;
         internal Layer(Settings s,ParallaxProvider provider){settings=s;owner=provider;profiles=Profile.Load(s.RingId);treeProfiles=profiles.Where(p=>p.Tree).ToList();Camera.onPreCull+=Render;}
         internal bool Enabled=>!disposed&&!faulted&&initialized&&settings.ParallaxExtension&&settings.ParallaxDensity>0&&StockGraphics.Scatter>0&&RingworldFlight.Instance!=null&&RingworldFlight.Instance.Active&&!MapView.MapIsEnabled;
         internal IEnumerable<Profile>Profiles=>profiles;
@@ -73,8 +73,8 @@ namespace Ringworld.Parallax
                 }
                 long count=Placement.AlongCells(settings.Geometry.P.Circumference);double width=settings.Geometry.P.Circumference/count;
                 // Along cells divide the circumference evenly, so width is slightly off 256 m;
-                // across cells are fixed at 256 m (One).
-                long x=(long)Math.Floor(point.Along/width),y=(long)Math.Floor(point.Across/256);
+                // across cells are fixed at 256 m (PatchSize).
+                long x=(long)Math.Floor(point.Along/width),y=(long)Math.Floor(point.Across/PatchSize);
                 // Plans again only when the viewer crosses into a new cell or the range setting
                 // changes, not on every frame.
                 if(x!=lastX||y!=lastY||lastRange!=settings.ParallaxRange){Plan(x,y,count,width);lastX=x;lastY=y;lastRange=settings.ParallaxRange;}
@@ -100,13 +100,13 @@ namespace Ringworld.Parallax
             {
                 // The radius in cells covers the range plus one cell; with a 1000 m range that is
                 // ceil(1256/256) = 5, a grid of 11×11 cells.
-                double range=Range(profile);int radius=(int)Math.Ceiling((range+One)/One);
+                double range=Range(profile);int radius=(int)Math.Ceiling((range+PatchSize)/PatchSize);
                 for(int yy=-radius;yy<=radius;yy++)for(int xx=-radius;xx<=radius;xx++)
                 {
-                    long px=Placement.WrapCell(x+xx,count),py=y+yy;double along=px*width,across=py*One;
+                    long px=Placement.WrapCell(x+xx,count),py=y+yy;double along=px*width,across=py*PatchSize;
                     // Cells lying fully beyond either edge of the ring's width are skipped.
-                    if(across>=settings.Geometry.P.Width/2||across+One<=-settings.Geometry.P.Width/2)continue;
-                    double da=settings.Geometry.AlongDistance(along+width/2,point.Along),db=across+One/2-point.Across;
+                    if(across>=settings.Geometry.P.Width/2||across+PatchSize<=-settings.Geometry.P.Width/2)continue;
+                    double da=settings.Geometry.AlongDistance(along+width/2,point.Along),db=across+PatchSize/2-point.Across;
                     // Patches are kept out to range plus 400 m, a margin so patches near the edge
                     // don't flicker in and out.
                     if(da*da+db*db>(range+400)*(range+400))continue;
@@ -123,7 +123,7 @@ namespace Ringworld.Parallax
             int patchCapacity=Math.Min(4096,Math.Max(128,settings.ParallaxMaxObjects/64));
             foreach(var p in added){if(patches.Count>=patchCapacity)break;patches.Add(Key(p.Profile,p.X,p.Y),p);p.Work=Build(p);pending.Enqueue(p);}
         }
-        private double Distance(Patch p){double da=settings.Geometry.AlongDistance(p.Along+p.Width*.5,point.Along),db=p.Across+One/2-point.Across;return da*da+db*db;}
+        private double Distance(Patch p){double da=settings.Geometry.AlongDistance(p.Along+p.Width*.5,point.Along),db=p.Across+PatchSize/2-point.Across;return da*da+db*db;}
         private double Range(Profile p){return p.Tree?settings.ParallaxRange:Math.Min(p.Range,settings.ParallaxRange);}
         private IEnumerator Build(Patch p)
         {
@@ -133,8 +133,8 @@ namespace Ringworld.Parallax
             // whole patch by the angle gained since, instead of rebuilding it.
             var frozen=new RingGeometry(settings.Geometry.P){Basis=settings.Geometry.Basis,OrientationRadians=p.Phase};
             var output=new List<Candidate>();
-            int nx=Math.Max(1,(int)Math.Ceiling(p.Width/p.Profile.Spacing)),ny=Math.Max(1,(int)Math.Ceiling(One/p.Profile.Spacing));
-            double sx=p.Width/nx,sy=One/ny;var terrain=settings.Terrain;var flight=RingworldFlight.Instance;
+            int nx=Math.Max(1,(int)Math.Ceiling(p.Width/p.Profile.Spacing)),ny=Math.Max(1,(int)Math.Ceiling(PatchSize/p.Profile.Spacing));
+            double sx=p.Width/nx,sy=PatchSize/ny;var terrain=settings.Terrain;var flight=RingworldFlight.Instance;
             for(int iy=0;iy<ny;iy++)
             {
                 for(int ix=0;ix<nx;ix++)
@@ -168,9 +168,9 @@ namespace Ringworld.Parallax
                     // Surface tangents come from central differences 4 m either side; slopeUp is
                     // their cross product, flipped to face the ring's up, and its dot with up is
                     // compared against MinSlope.
-                    var surfaceUp=(frozen.Position(along+4,across,flight==null?terrain.Sample(along+4,across).Height:flight.ScatterFloor(along+4,across))-frozen.Position(along-4,across,flight==null?terrain.Sample(along-4,across).Height:flight.ScatterFloor(along-4,across))).Unit;
+                    var slopeAlong=(frozen.Position(along+4,across,flight==null?terrain.Sample(along+4,across).Height:flight.ScatterFloor(along+4,across))-frozen.Position(along-4,across,flight==null?terrain.Sample(along-4,across).Height:flight.ScatterFloor(along-4,across))).Unit;
                     var slopeSide=(frozen.Position(along,across+4,flight==null?terrain.Sample(along,across+4).Height:flight.ScatterFloor(along,across+4))-frozen.Position(along,across-4,flight==null?terrain.Sample(along,across-4).Height:flight.ScatterFloor(along,across-4))).Unit;
-                    var slopeUp=DVec.Cross(slopeSide,surfaceUp).Unit;if(DVec.Dot(slopeUp,up)<0)slopeUp=-slopeUp;
+                    var slopeUp=DVec.Cross(slopeSide,slopeAlong).Unit;if(DVec.Dot(slopeUp,up)<0)slopeUp=-slopeUp;
                     if(DVec.Dot(slopeUp,up)<p.Profile.MinSlope)continue;
                     float yaw=(float)Placement.Unit(cellX,cellY,frozen.P.Seed,p.Profile.Salt+3);
                     Vector3 scale=Vector3.Lerp(p.Profile.Assets.MinScale,p.Profile.Assets.MaxScale,yaw)*p.Profile.Size;
@@ -181,7 +181,7 @@ namespace Ringworld.Parallax
                         // ground along the up vector, already touches a collider on the layer mask
                         // 32769, so rocks never spawn inside existing geometry; triggers are
                         // ignored and at most 16 hits are read into the shared buffer.
-                        if(UnityEngine.Physics.OverlapSphereNonAlloc((Vector3)(settings.Center+ConvertVector.Ksp(settings.Geometry.Position(along,across,floor)))+ConvertVector.Unity(up)*(clearance+.25f),clearance,this.clearance,32769,QueryTriggerInteraction.Ignore)>0)continue;
+                        if(UnityEngine.Physics.OverlapSphereNonAlloc((Vector3)(settings.Center+ConvertVector.Ksp(settings.Geometry.Position(along,across,floor)))+ConvertVector.Unity(up)*(clearance+.25f),clearance,overlaps,32769,QueryTriggerInteraction.Ignore)>0)continue;
                     }
                     var sp=ConvertVector.Unity(world-p.Anchor);var su=ConvertVector.Unity(up);var ss=ConvertVector.Unity(slopeUp);
                     var tint=p.Profile.Assets.ColoredByTerrain?TerrainTint.Color(sample):Color.white;
@@ -219,7 +219,7 @@ namespace Ringworld.Parallax
             if(camera!=null&&Vector3.Distance(camera.transform.position,settings.Center+ConvertVector.Ksp(observer))>settings.ParallaxRange)return false;
             long count=Placement.AlongCells(settings.Geometry.P.Circumference);double cell=settings.Geometry.P.Circumference/count;
             // A size of zero means a point query, which is snapped to the one cell holding it.
-            if(size==0){a=Math.Floor(a/cell)*cell;b=Math.Floor(b/One)*One;size=cell;}
+            if(size==0){a=Math.Floor(a/cell)*cell;b=Math.Floor(b/PatchSize)*PatchSize;size=cell;}
             // Adds 0.71 × size, about half the diagonal, so the whole square must lie inside 85%
             // of the range.
             double dx=Math.Abs(settings.Geometry.AlongDistance(a+size*.5,point.Along))+size*.71,dy=Math.Abs(b+size*.5-point.Across)+size*.71;
@@ -227,7 +227,7 @@ namespace Ringworld.Parallax
             // Subtracts 0.001 so an area ending exactly on a cell edge doesn't pull in the next
             // cell.
             long xa=(long)Math.Floor(a/cell),xb=(long)Math.Floor((a+Math.Max(0,size-.001))/cell);
-            long ya=(long)Math.Floor(b/One),yb=(long)Math.Floor((b+Math.Max(0,size-.001))/One);
+            long ya=(long)Math.Floor(b/PatchSize),yb=(long)Math.Floor((b+Math.Max(0,size-.001))/PatchSize);
             foreach(var profile in treeProfiles)
                 for(long y=ya;y<=yb;y++)for(long x=xa;x<=xb;x++)
                 {

@@ -17,7 +17,7 @@ sealed class Resources:IDisposable{internal Vector3 MinScale,MaxScale;internal f
  internal Resources(object source,List<object> all){object p=Native.Read(source,"distributionParams");MinScale=Native.V(p,"minScale",Vector3.one);MaxScale=Native.V(p,"maxScale",Vector3.one);Align=Native.F(p,"alignToTerrainNormal",0)!=0;ColoredByTerrain=Native.F(p,"coloredByTerrain",0)!=0;float outerRange=Native.F(p,"range",1000);Lod1=Math.Max(10,Native.F(Native.Read(p,"lod1"),"range",.15f)*outerRange);Lod2=Math.Max(Lod1+10,Native.F(Native.Read(p,"lod2"),"range",.6f)*outerRange);
    // Child scatters whose parent is this source are drawn with it. Radius and height take the
    // largest level-0 mesh, so culling covers every part.
-   try{Parts.Add(Part(source));foreach(object item in all)if(Native.Read(item,"parent")==source)Parts.Add(Part(item));foreach(AssetPart mesh in Parts){Bounds bounds=mesh.Meshes[0].bounds;Radius=Math.Max(Radius,bounds.extents.magnitude);Height=Math.Max(Height,bounds.max.y-bounds.min.y);}}catch{Dispose();throw;}}
+   try{Parts.Add(Part(source));foreach(object item in all)if(Native.Read(item,"parent")==source)Parts.Add(Part(item));foreach(AssetPart part in Parts){Bounds bounds=part.Meshes[0].bounds;Radius=Math.Max(Radius,bounds.extents.magnitude);Height=Math.Max(Height,bounds.max.y-bounds.min.y);}}catch{Dispose();throw;}}
  /// <summary>
  /// Level 0 takes its model and material from the scatter itself, levels 1 and 2 from the
  /// overrides. A failure releases the materials made so far.
